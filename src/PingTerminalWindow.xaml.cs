@@ -181,7 +181,7 @@ namespace CarbonPinger
                     {
                         try
                         {
-                            var ping = new Ping();
+                            using var ping = new Ping();
                             // The 1000 ms timeout plus the 1000 ms delay below means one iteration
                             // takes between 1 and 2 seconds, not a fixed second.
                             var reply = await ping.SendPingAsync(target, 1000);
