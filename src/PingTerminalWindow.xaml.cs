@@ -199,7 +199,7 @@ namespace CarbonPinger
                         {
                             using (var client = new TcpClient())
                             {
-                                var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+                                var stopwatch = Stopwatch.StartNew();
                                 // The stopwatch covers connect time only, capped by the 1000 ms
                                 // timeout task.
                                 var connectTask = client.ConnectAsync(target, port);
