@@ -220,15 +220,13 @@ namespace CarbonPinger
                         catch (Exception ex) { error = ex.Message; }
                     }
 
-                    string capturedError = error;
                     await Dispatcher.InvokeAsync(async () =>
                     {
-                        await AnimateStyledPingLine(success, target, mode, port: port, time: time, error: capturedError);
+                        await AnimateStyledPingLine(success, target, mode, port: port, time: time, error: error);
                     });
 
 
                     await Task.Delay(1000);
-                    error = null;
                 }
             });
         }
