@@ -222,7 +222,7 @@ namespace CarbonPinger
 
                     await Dispatcher.InvokeAsync(async () =>
                     {
-                        await AnimateStyledPingLine(success, target, mode, port: port, time: time, error: error);
+                        await AppendStyledPingLine(success, target, mode, port: port, time: time, error: error);
                     });
 
 
@@ -231,7 +231,7 @@ namespace CarbonPinger
             });
         }
         
-        private async Task AnimateStyledPingLine(bool success, string target, string mode, int? port = null, long time = -1, string error = null)
+        private async Task AppendStyledPingLine(bool success, string target, string mode, int? port = null, long time = -1, string error = null)
         {
             // Closing clears isRunning, so a ping already in flight when the window closes writes
             // nothing.
